@@ -33,7 +33,7 @@ namespace Tajpset
 
             // Locks the screen to whichever orientation the device had at creation, still allowing
             // the sensor to flip it 180 degrees.
-            RequestedOrientation = this.Resources?.Configuration?.Orientation == Orientation.Landscape
+            RequestedOrientation = this.Resources?.Configuration?.Orientation == Android.Content.Res.Orientation.Landscape
                 ? ScreenOrientation.SensorLandscape
                 : ScreenOrientation.SensorPortrait;
 

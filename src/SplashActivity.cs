@@ -155,6 +155,10 @@ namespace Tajpset
                         CheckPermissions();
                     }
                 }
+                else
+                {
+                    StartActivity(typeof(MainActivity));
+                }
             }
         }
 

@@ -86,7 +86,7 @@ namespace Tajpset.IoC
 
             try
             {
-                Signature sig = null;
+                Android.Content.PM.Signature sig = null;
                 // Android 10 and later read the signer from SigningInfo; Android 5.1 to 9 read the
                 // Signatures list. Only the first signer is compared.
                 if (OperatingSystem.IsAndroidVersionAtLeast(29))
