@@ -28,13 +28,16 @@ namespace Tajpset.Host
         {
             Device.Boot(api);
             Device.Install(AppDir, assets ?? Path.Combine(AppDir, "Assets"));
-            Device.Start(typeof(Program).Assembly.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true));
+            Launch();
         }
+
+        static void Launch() =>
+            Device.Start(typeof(Program).Assembly.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true));
 
         public static void Main(string[] args)
         {
             Start(args.Length > 0 ? int.Parse(args[0]) : 34);
-            Console.WriteLine("Commands: allow|deny|never (one a permission, or one for all), grant, back, tap, press, pause, resume, wait <s>, quit");
+            Console.WriteLine("Commands: allow|deny|never (one a permission, or one for all), grant, back, launch (again), tap, press, pause, resume, wait <s>, quit");
             AppDomain.CurrentDomain.ProcessExit += (s, e) => Show();
             new Thread(() =>
             {
@@ -63,6 +66,7 @@ namespace Tajpset.Host
         static void Run(string line)
         {
             Console.WriteLine("> " + line);
+            shown = "";
             var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             try
             {
@@ -74,6 +78,11 @@ namespace Tajpset.Host
                     case "grant":
                         Device.AllFilesAccess = true;
                         Device.Back();
+                        break;
+                    case "launch":
+                        Device.Screens.Clear();
+                        Device.Dialogs.Clear();
+                        Launch();
                         break;
                     case "back":
                         Device.Back();
@@ -122,12 +131,12 @@ namespace Tajpset.Host
                 case Activity activity:
                     lines.Add($"[{activity.GetType().Name}] {(activity as AppCompatActivity)?.SupportActionBar?.Title}");
                     Describe(activity.Window.DecorView, lines);
+                    foreach (var dialog in Device.Dialogs)
+                    {
+                        lines.Add("[dialog]");
+                        Describe(dialog.Window.DecorView, lines);
+                    }
                     break;
-            }
-            foreach (var dialog in Device.Dialogs)
-            {
-                lines.Add("[dialog]");
-                Describe(dialog.Window.DecorView, lines);
             }
             if (Device.Prompt != null)
             {

@@ -122,7 +122,7 @@ namespace Tajpset
                     var showMessage = false;
                     // ShouldShowRequestPermissionRationale returns false after "don't ask again",
                     // when only the settings screen can grant the permission.
-                    foreach (var permission in permissions)
+                    foreach (var permission in permissions.Where((p, i) => grantResults[i] == Permission.Denied))
                     {
                         if (!ShouldShowRequestPermissionRationale(permission))
                         {
