@@ -19,14 +19,21 @@ namespace Tajpset.Tests
             Device.Back();
         }
 
+        /// <summary>
+        /// A fresh device on which the user allows everything.
+        /// </summary>
+        internal static MainActivity OpenMain(string assets = null)
+        {
+            Program.Start(34, assets);
+            GrantAllFilesAccess();
+            Device.Answer(Answer.Allow);
+            return Assert.IsType<MainActivity>(Device.Screens[^1]);
+        }
+
         [Fact]
         public void AllowingEverything_OpensTheMainScreen()
         {
-            Program.Start(34);
-            GrantAllFilesAccess();
-            Device.Answer(Answer.Allow);
-
-            var main = Assert.IsType<MainActivity>(Device.Screens[^1]);
+            var main = OpenMain();
             Assert.Equal("Tajpset", main.SupportActionBar.Title);
             Assert.Equal("識別番号：" + Device.AndroidId.ToUpperInvariant(), main.FindViewById<TextView>(Resource.Id.textSerialNumber).Text);
             Assert.Equal("(1.0)", main.FindViewById<TextView>(Resource.Id.textVersion).Text);
