@@ -19,9 +19,7 @@ namespace Tajpset.Tests
             Device.Back();
         }
 
-        /// <summary>
-        /// A fresh device on which the user allows everything.
-        /// </summary>
+        /// <summary>A fresh device on which the user allows everything.</summary>
         internal static MainActivity OpenMain(string assets = null)
         {
             Program.Start(34, assets);

@@ -50,13 +50,15 @@ namespace Tajpset.Tests
         static IEnumerable<string> Files(string folder) =>
             Directory.GetFiles(folder).Order().Select(f => Path.GetFileName(f) + ":" + File.ReadAllText(f));
 
+        void Tap() => LaunchTests.OpenMain(assets).FindViewById<Button>(Resource.Id.button).PerformClick();
+
         [Fact]
         public void Update_CopiesBothFolders_ThenShowsDone_AndCloses()
         {
             Make(SystemFiles);
             Make(Sounds);
             File.WriteAllText(Path.Combine(SystemFiles, "a.txt"), "an older and longer file");
-            LaunchTests.OpenMain(assets).FindViewById<Button>(Resource.Id.button).PerformClick();
+            Tap();
 
             Assert.Equal(("アップデート中...", ViewStates.Visible), (Message, Spinner));
             Assert.True(Device.Loop(() => Message == "完了しました。", 5000));
@@ -70,7 +72,7 @@ namespace Tajpset.Tests
         public void Update_WithADestinationMissing_ShowsFailed_AndStillCopiesTheOther()
         {
             Make(Sounds);
-            LaunchTests.OpenMain(assets).FindViewById<Button>(Resource.Id.button).PerformClick();
+            Tap();
 
             Assert.True(Device.Loop(() => Message == "失敗しました。", 5000));
             Assert.True(Device.Loop(() => Device.Dialogs.Count == 0, 5000));
@@ -82,7 +84,7 @@ namespace Tajpset.Tests
         {
             Make(SystemFiles);
             Make(Sounds);
-            LaunchTests.OpenMain(assets).FindViewById<Button>(Resource.Id.button).PerformClick();
+            Tap();
 
             // The result comes about two seconds after the tap, the closing two seconds later.
             Device.Pause();

@@ -88,9 +88,7 @@ namespace Android.App
             EventHandler<DialogClickEventArgs>? positive;
             View? view;
 
-            /// <summary>
-            /// The device has no back key that could cancel a dialog.
-            /// </summary>
+            /// <summary>The device has no back key that could cancel a dialog.</summary>
             public void SetCancelable(bool cancelable) { }
 
             public void SetTitle(string? title) => this.title = title;

@@ -123,9 +123,7 @@ namespace Android.Content.Res
 {
     public enum Orientation { Portrait = 1, Landscape = 2 }
 
-    /// <summary>
-    /// The device stands upright.
-    /// </summary>
+    /// <summary>The device stands upright.</summary>
     public class Configuration
     {
         public Orientation Orientation => Orientation.Portrait;
@@ -138,9 +136,7 @@ namespace Android.Content.Res
         public class NotFoundException(string name) : Exception(name) { }
     }
 
-    /// <summary>
-    /// The app's assets, read from the folder the app was installed with.
-    /// </summary>
+    /// <summary>The app's assets, read from the folder the app was installed with.</summary>
     public class AssetManager
     {
         public string[]? List(string path)

@@ -10,14 +10,10 @@ namespace Android.StandIn
 {
     public enum Answer { Allow, Deny, Never }
 
-    /// <summary>
-    /// A system screen (settings, installer, uninstaller) that an intent opened.
-    /// </summary>
+    /// <summary>A system screen (settings, installer, uninstaller) that an intent opened.</summary>
     public record SystemScreen(Content.Intent Intent, int RequestCode);
 
-    /// <summary>
-    /// The app's OS version checks, answered from the device's API level.
-    /// </summary>
+    /// <summary>The app's OS version checks, answered from the device's API level.</summary>
     public static class OperatingSystem
     {
         public static bool IsAndroidVersionAtLeast(int major) => Device.Api >= major;
@@ -26,8 +22,8 @@ namespace Android.StandIn
     public static class Device
     {
         internal static readonly XNamespace A = "http://schemas.android.com/apk/res/android";
-        static readonly string[] Runtime = { "android.permission.READ_PHONE_STATE", "android.permission.READ_EXTERNAL_STORAGE",
-            "android.permission.WRITE_EXTERNAL_STORAGE", "android.permission.READ_MEDIA_IMAGES", "android.permission.POST_NOTIFICATIONS" };
+        static readonly IEnumerable<string> Runtime = "READ_PHONE_STATE READ_EXTERNAL_STORAGE WRITE_EXTERNAL_STORAGE READ_MEDIA_IMAGES POST_NOTIFICATIONS"
+            .Split(' ').Select(p => "android.permission." + p);
         internal static readonly Dictionary<string, (string? Version, byte[]? Signer, bool Launcher)> Packages = new();
         internal static string Package = "", Authority = "", ProviderPaths = "", AppDir = "", Assets = "";
         static HashSet<string> declared = new(), granted = new(), deniedOnce = new(), neverAsk = new();
@@ -41,21 +37,15 @@ namespace Android.StandIn
         public static string Serial => MachineId[16..28].ToUpperInvariant();
         static string MachineId => File.ReadAllText("/etc/machine-id").Trim();
 
-        /// <summary>
-        /// The permissions the open prompt asks for, or null.
-        /// </summary>
+        /// <summary>The permissions the open prompt asks for, or null.</summary>
         public static string[]? Prompt { get; private set; }
 
-        /// <summary>
-        /// The screens from bottom to top: activities and <see cref="SystemScreen"/>s.
-        /// </summary>
+        /// <summary>The screens from bottom to top: activities and <see cref="SystemScreen"/>s.</summary>
         public static List<object> Screens { get; } = new();
 
         public static List<Dialog> Dialogs { get; } = new();
 
-        /// <summary>
-        /// A fresh device at the API level; the calling thread becomes its main thread.
-        /// </summary>
+        /// <summary>A fresh device at the API level; the calling thread becomes its main thread.</summary>
         public static void Boot(int api)
         {
             Api = api;
@@ -100,18 +90,14 @@ namespace Android.StandIn
             Screens.Add(new SystemScreen(intent, requestCode));
         }
 
-        /// <summary>
-        /// Closes the top screen and returns to the one below.
-        /// </summary>
+        /// <summary>Closes the top screen and returns to the one below.</summary>
         public static void Back()
         {
             Screens.RemoveAt(Screens.Count - 1);
             Settle();
         }
 
-        /// <summary>
-        /// The user leaves the app (home); <see cref="Resume"/> brings it back.
-        /// </summary>
+        /// <summary>The user leaves the app (home); <see cref="Resume"/> brings it back.</summary>
         public static void Pause()
         {
             home = true;
@@ -140,9 +126,7 @@ namespace Android.StandIn
             }
         }
 
-        /// <summary>
-        /// Answers the prompt, one answer a permission in its order, or one for all.
-        /// </summary>
+        /// <summary>Answers the prompt, one answer a permission in its order, or one for all.</summary>
         public static void Answer(params Answer[] answers)
         {
             var (activity, permissions, code) = request!.Value;
@@ -162,14 +146,12 @@ namespace Android.StandIn
             Settle();
         }
 
-        /// <summary>
-        /// Runs work on the main thread.
-        /// </summary>
+        /// <summary>Runs work on the main thread.</summary>
         public static void Post(Action work) => queue.Add(work);
 
         /// <summary>
-        /// Runs the main thread's work, on the calling thread, until the condition holds (true) or the
-        /// time is up (false); a negative time waits for ever.
+        /// Runs the main thread's work, on the calling thread, until the condition holds (true) or the time
+        /// is up (false); a negative time waits for ever.
         /// </summary>
         public static bool Loop(Func<bool> until, int milliseconds)
         {
@@ -202,9 +184,7 @@ namespace Android.StandIn
 
         static object? Top => Screens.LastOrDefault();
 
-        /// <summary>
-        /// A new screen covers the top activity: it pauses and stops.
-        /// </summary>
+        /// <summary>A new screen covers the top activity: it pauses and stops.</summary>
         static void Cover()
         {
             if (Top is Activity activity)

@@ -11,9 +11,7 @@ namespace Java.IO
 
     public class FileNotFoundException(string message) : Exception(message) { }
 
-    /// <summary>
-    /// As in Java, a file that cannot be opened for writing throws FileNotFoundException.
-    /// </summary>
+    /// <summary>As in Java, a file that cannot be opened for writing throws FileNotFoundException.</summary>
     public class FileOutputStream
     {
         readonly FileStream stream;

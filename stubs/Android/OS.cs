@@ -29,9 +29,7 @@ namespace Android.OS
 
     public static class Environment
     {
-        /// <summary>
-        /// All-files access, which the user gives in the settings screen.
-        /// </summary>
+        /// <summary>All-files access, which the user gives in the settings screen.</summary>
         public static bool IsExternalStorageManager => Device.AllFilesAccess;
     }
 
@@ -42,9 +40,7 @@ namespace Android.OS
         public static Looper? MainLooper { get; } = new();
     }
 
-    /// <summary>
-    /// The app posts from the main thread, so the work runs at once.
-    /// </summary>
+    /// <summary>The app posts from the main thread, so the work runs at once.</summary>
     public class Handler
     {
         public Handler(Looper looper) { }

@@ -7,7 +7,7 @@ using Android.Widget;
 
 namespace Android.Views
 {
-    public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+    public enum ViewStates { Visible = 0, Invisible = 4 }
 
     public class View
     {
