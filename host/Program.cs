@@ -128,6 +128,9 @@ namespace Tajpset.Host
                     var intent = screen.Intent;
                     lines.Add($"[system screen] {intent.Action} data={intent.Data} type={intent.Type} flags={intent.Flags} request={screen.RequestCode}");
                     break;
+                case null:
+                    lines.Add("[home screen]");
+                    break;
                 case Activity activity:
                     lines.Add($"[{activity.GetType().Name}] {(activity as AppCompatActivity)?.SupportActionBar?.Title}");
                     Describe(activity.Window.DecorView, lines);

@@ -125,7 +125,9 @@ namespace Tajpset
                 messageView.Text = message;
             }
 
-            // Not cancelable and not closed by outside taps, so only a -1 message can remove it.
+            // Not cancelable and not closed by outside taps, so only a -1 message can remove it; the
+            // fragment's own flag is applied to the dialog after this, so it is cleared too.
+            Cancelable = false;
             builder.SetCancelable(false);
             builder.SetView(view);
             var maindialog = builder.Create() ??

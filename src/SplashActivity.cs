@@ -104,6 +104,7 @@ namespace Tajpset
             else
             {
                 StartActivity(typeof(MainActivity));
+                Finish();
             }
         }
 
@@ -158,6 +159,7 @@ namespace Tajpset
                 else
                 {
                     StartActivity(typeof(MainActivity));
+                    Finish();
                 }
             }
         }

@@ -35,6 +35,10 @@ namespace Tajpset.Tests
             Assert.Equal("Tajpset", main.SupportActionBar.Title);
             Assert.Equal("識別番号：" + Device.AndroidId.ToUpperInvariant(), main.FindViewById<TextView>(Resource.Id.textSerialNumber).Text);
             Assert.Equal("(1.0)", main.FindViewById<TextView>(Resource.Id.textVersion).Text);
+
+            // The splash screen is gone, so back leaves the app.
+            Device.Back();
+            Assert.Empty(Device.Screens);
         }
 
         [Fact]

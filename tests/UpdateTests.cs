@@ -68,10 +68,17 @@ namespace Tajpset.Tests
             Assert.Equal(Files(Path.Combine(assets, "Sounds")), Files(Sounds));
         }
 
-        [Fact]
-        public void Update_WithADestinationMissing_ShowsFailed_AndStillCopiesTheOther()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Update_WithADestinationMissingOrUnwritable_ShowsFailed_AndStillCopiesTheOther(bool unwritable)
         {
             Make(Sounds);
+            if (unwritable)
+            {
+                // A folder where a file goes cannot be opened for writing.
+                Make(Path.Combine(SystemFiles, "a.txt"));
+            }
             Tap();
 
             Assert.True(Device.Loop(() => Message == "失敗しました。", 5000));

@@ -73,16 +73,19 @@ namespace Tajpset.IoC
 
             foreach (var filename in assets.List(srcDir))
             {
-                // A FileNotFoundException skips that entry without counting it as an error.
+                System.IO.Stream? assetStream = null;
+                FileOutputStream? fileOut = null;
+                // A FileNotFoundException from opening the asset, as for a subfolder, skips that entry
+                // without counting it as an error.
                 try
                 {
                     var srcDirFilename = System.IO.Path.Combine(srcDir, filename);
                     var dstDirFilename = System.IO.Path.Combine(dstDir, filename);
 
-                    var assetStream = assets.Open(srcDirFilename);
+                    assetStream = assets.Open(srcDirFilename);
 
                     // Passing false truncates an existing file instead of appending to it.
-                    var fileOut = new FileOutputStream(
+                    fileOut = new FileOutputStream(
                         new Java.IO.File(dstDirFilename), false
                     );
 
@@ -98,7 +101,7 @@ namespace Tajpset.IoC
                     fileOut.Close();
                     assetStream.Close();
                 }
-                catch (Java.IO.FileNotFoundException)
+                catch (Java.IO.FileNotFoundException) when (assetStream == null)
                 {
                 }
                 catch (System.Exception e)
@@ -108,6 +111,12 @@ namespace Tajpset.IoC
                     // The first error other than a missing file stops the whole copy, so the
                     // counter never exceeds one and files already written stay in place.
                     break;
+                }
+                finally
+                {
+                    // Closes what a failed read or write left open.
+                    fileOut?.Close();
+                    assetStream?.Close();
                 }
             }
 

@@ -55,6 +55,8 @@ namespace AndroidX.Fragment.App
 
         public Dialog? Dialog { get; private set; }
 
+        public bool Cancelable { get; set; } = true;
+
         public virtual Dialog OnCreateDialog(Bundle? savedInstanceState) => new(Activity!);
 
         public void ShowNow(FragmentManager manager, string? tag)

@@ -55,6 +55,12 @@ namespace Android.App
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
 
         public void StartActivityForResult(Intent intent, int requestCode) => Device.Open(intent, requestCode);
+
+        public void Finish()
+        {
+            Device.Screens.Remove(this);
+            Device.Settle();
+        }
     }
 
     public class Dialog

@@ -206,7 +206,7 @@ namespace Android.StandIn
         /// <summary>
         /// The top activity, when nothing covers it, restarts if it was stopped, then resumes.
         /// </summary>
-        static void Settle()
+        internal static void Settle()
         {
             if (Top is not Activity activity || activity.Resumed || Prompt != null || home)
             {
