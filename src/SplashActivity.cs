@@ -77,10 +77,10 @@ namespace Tajpset
             permissions.Add("android.permission.CHANGE_WIFI_STATE");
             // Android 13 replaced READ_EXTERNAL_STORAGE with per-media permissions, so the image
             // permission is requested there instead.
-            var writePermission = OperatingSystem.IsAndroidVersionAtLeast(33)
+            var readPermission = OperatingSystem.IsAndroidVersionAtLeast(33)
                 ? "android.permission.READ_MEDIA_IMAGES"
                 : "android.permission.READ_EXTERNAL_STORAGE";
-            permissions.Add(writePermission);
+            permissions.Add(readPermission);
 
             // Write permission is requested only below Android 10, where it still grants broad
             // write access.
@@ -96,10 +96,10 @@ namespace Tajpset
 
             // Only missing permissions are requested; when all are granted the main screen opens
             // directly.
-            var notPermissions = permissions.Where(x => CheckSelfPermission(x) == Permission.Denied).ToArray();
-            if (notPermissions.Any())
+            var missingPermissions = permissions.Where(x => CheckSelfPermission(x) == Permission.Denied).ToArray();
+            if (missingPermissions.Any())
             {
-                RequestPermissions(notPermissions, CODE_PERMISSION_RESULT);
+                RequestPermissions(missingPermissions, CODE_PERMISSION_RESULT);
             }
             else
             {
