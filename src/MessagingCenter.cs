@@ -118,7 +118,7 @@ namespace Tajpset
             var message = Arguments?.GetString("message") ?? string.Empty;
 
             var builder = new AlertDialog.Builder(Activity);
-            var view = (Activity as Android.App.Activity)?.LayoutInflater?.Inflate(Resource.Layout.fragment_messagingcenter, null);
+            var view = Activity?.LayoutInflater?.Inflate(Resource.Layout.fragment_messagingcenter, null);
             var messageView = view?.FindViewById<TextView>(Resource.Id.messageView);
             if (messageView != null)
             {
