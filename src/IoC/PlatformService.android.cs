@@ -129,7 +129,7 @@ namespace Tajpset.IoC
                 for (int j = 0; j < bytes.Length; j++)
                 {
                     int v = bytes[j] & 0xFF;
-                    hexChars[j * 2] = hexArray[(int)((uint)v >> 4)];
+                    hexChars[j * 2] = hexArray[v >> 4];
                     hexChars[(j * 2) + 1] = hexArray[(v & 0x0F)];
                 }
                 return new string(hexChars);
@@ -187,13 +187,13 @@ namespace Tajpset.IoC
             try
             {
                 var uri = FileProvider.GetUriForFile(activity, $"{activity.PackageName}.fileprovider", new Java.IO.File(file));
-                var _install =new Intent(Intent.ActionView);
+                var intentInstall = new Intent(Intent.ActionView);
                 // NewTask lets the installer start even from a non-activity context; no result is
                 // returned.
-                _install.SetFlags(ActivityFlags.NewTask);
-                _install.AddFlags(ActivityFlags.GrantReadUriPermission);
-                _install.SetDataAndType(uri, "application/vnd.android.package-archive");
-                activity.StartActivity(_install);
+                intentInstall.SetFlags(ActivityFlags.NewTask);
+                intentInstall.AddFlags(ActivityFlags.GrantReadUriPermission);
+                intentInstall.SetDataAndType(uri, "application/vnd.android.package-archive");
+                activity.StartActivity(intentInstall);
             }
             catch
             {
@@ -217,7 +217,7 @@ namespace Tajpset.IoC
             for (int j = 0; j < bytes.Length; j++)
             {
                 int v = bytes[j] & 0xFF;
-                hexChars[j * 2] = hexArray[(int)((uint)v >> 4)];
+                hexChars[j * 2] = hexArray[v >> 4];
                 hexChars[(j * 2) + 1] = hexArray[(v & 0x0F)];
             }
             return new string(hexChars);
